@@ -16,9 +16,6 @@ class Program
         Console.WriteLine("Current Directory: " + currentDirectory);
         Console.WriteLine("Server Path: " + serverPath);
         Console.WriteLine("Application Path: " + applicationPath);
-        Console.WriteLine("Press any key to exit...");
-        // Blocks until a key is pressed; the existence checks and launches run only afterwards.
-        Console.ReadKey();
 
 
         if (!File.Exists(serverPath))
