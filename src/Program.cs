@@ -30,6 +30,8 @@ class Program
             return;
         }
 
+        // Set once the server runs, so the error path can stop it too.
+        Process startedServer = null;
         try
         {
             // This relative log path resolves against the working directory, not the launcher
@@ -53,6 +55,7 @@ class Program
                 Console.WriteLine(e.Data);
             };
             serverProcess.Start();
+            startedServer = serverProcess;
             // Begin*ReadLine is only valid after Start; draining both pipes asynchronously keeps a
             // full pipe buffer from stalling the server.
             serverProcess.BeginOutputReadLine();
@@ -92,6 +95,8 @@ class Program
             Console.WriteLine("Stack Trace: " + ex.StackTrace);
 
             File.AppendAllText("purevoting_log.txt", $"An error occurred at {DateTime.Now}: {ex.Message}\n{ex.StackTrace}\n");
+
+            startedServer?.Kill();
 
             Console.WriteLine("Press any key to exit...");
             Console.ReadKey();
