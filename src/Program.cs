@@ -9,11 +9,11 @@ class Program
     {
         // BaseDirectory is the launcher's own folder, so the server and client paths resolve the
         // same whichever directory it is started from.
-        string currentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-        string serverPath = Path.GetFullPath(Path.Combine(currentDirectory, "server", "PureVoting_Server.exe"));
-        string applicationPath = Path.GetFullPath(Path.Combine(currentDirectory, "application", "purevote.exe"));
+        string launcherDirectory = AppDomain.CurrentDomain.BaseDirectory;
+        string serverPath = Path.GetFullPath(Path.Combine(launcherDirectory, "server", "PureVoting_Server.exe"));
+        string applicationPath = Path.GetFullPath(Path.Combine(launcherDirectory, "application", "purevote.exe"));
 
-        Console.WriteLine("Current Directory: " + currentDirectory);
+        Console.WriteLine("Current Directory: " + launcherDirectory);
         Console.WriteLine("Server Path: " + serverPath);
         Console.WriteLine("Application Path: " + applicationPath);
 
